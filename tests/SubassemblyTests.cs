@@ -45,13 +45,15 @@ namespace Tests
             return (run.ExitCode, output);
         }
 
+        private static string[] Lines(string output) => output.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+
         [Fact]
         public void FirstUseCompilesTheTemplateAndTheCallsReachTheProxy()
         {
             var (exitCode, output) = Run();
 
             Assert.Equal(0, exitCode);
-            Assert.Equal(Answers, output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(Answers, Lines(output));
             Assert.True(File.Exists(Proxy));
         }
 
@@ -63,10 +65,10 @@ namespace Tests
             File.WriteAllText(Template, File.ReadAllText(Template).Replace("%Version_Proxy%", "%Version_Proxy% changed"));
 
             File.SetLastWriteTime(Template, proxyWritten.AddHours(-1));
-            Assert.Equal(Answers, Run().Output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(Answers, Lines(Run().Output));
 
             File.SetLastWriteTime(Template, proxyWritten.AddHours(1));
-            Assert.Equal(Answers.Select(answer => answer + " changed"), Run().Output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(Answers.Select(answer => answer + " changed"), Lines(Run().Output));
 
             File.Delete(Template);
             proxyWritten = File.GetLastWriteTime(Proxy);
