@@ -48,8 +48,8 @@ namespace Subassembly
                 if (File.Exists(templatePath))
                 {
                     DateTime proxyDLLLastWrite = File.GetLastWriteTime(outputDLLPath);
-                    DateTime templateDLLLastWrite = File.GetLastWriteTime(templatePath);
-                    if (proxyDLLLastWrite < templateDLLLastWrite)
+                    DateTime templateLastWrite = File.GetLastWriteTime(templatePath);
+                    if (proxyDLLLastWrite < templateLastWrite)
                     {
                         // Template has been updated.
                         needRecompile = true;
